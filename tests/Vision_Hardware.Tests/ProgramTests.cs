@@ -42,7 +42,10 @@ namespace Vision_Hardware.Tests
                 "GpuNvidia\tGTX 970\tLoad\tGPU Core\t8\n" +
                 "Mainboard\tB85M\tTemperature\tTemperature #1\t38\n" +
                 "Mainboard\tB85M\tFan\tFan #1\t1200\n" +
-                "RAM\tMemory\tLoad\tMemory\t33.4\n");
+                "RAM\tMemory\tLoad\tMemory\t33.4\n" +
+                "CPU\tXeon\tTemperature\tCPU Core #1\t40\n" +
+                "HDD\tHDD\tLoad\tUsed Space\t60\n" +
+                "GpuAti\tRadeon\tTemperature\tGPU Core\t60\n");
             if (File.Exists(SensorsFile))
                 File.Replace(SensorsFile + ".new", SensorsFile, null);
             else
@@ -78,8 +81,11 @@ namespace Vision_Hardware.Tests
         {
             Assert.Equal(
                 "CPU_START:\nCPU_NAME1Intel Core i5.|\nCPU Core #1:41℃\nCPU Core #2:43℃\nTotal Load:13%\nCPU_COER_SIZE:2.|\nCPU_SIZE:1.|\nCPU_END\n\n" +
+                "CPU_START:\nCPU_NAME2Xeon.|\nCPU Core #1:40℃\nCPU_COER_SIZE:1.|\nCPU_SIZE:2.|\nCPU_END\n\n" +
                 "HDD_START\nHDD_NAME1SSD.|\nHDDTT135℃\nHDDTotalLoad147%\nHDD_SIZE1.|\nHDD_END\n\n" +
+                "HDD_START\nHDD_NAME2HDD.|\nHDDTotalLoad260%\nHDD_SIZE2.|\nHDD_END\n\n" +
                 "VGA_START\nVGA_NAME1GTX 970.|\nGPU_Core::52.|\nFAN:30%\nGPUTotalLoad:8%\nVGA_SIZE1.|\nVGA_END\n\n" +
+                "VGA_START\nVGA_NAME2Radeon.|\nGPU_Core::60.|\nVGA_SIZE2.|\nVGA_END\n\n" +
                 "Mainboard_Name\nB85M\nTemperature #1:38℃\nFan:1200%\nMainboard_END\n\n" +
                 "RAM_START\nRAMTotalLoad:33%\nRAM_END\n\n",
                 Report("CPU Core #2:43℃"));

@@ -62,6 +62,10 @@ namespace OpenHardwareMonitor
 
                 StringBuilder Temptstring = new StringBuilder();
 
+                int CPUSize_Number = 0;
+                int HDDTOTALLoad_Number = 0;
+                int n = 0;
+                int g = 0;
                 for (int a = 0; a < computer.Hardware.Length; a++)
                 {
 
@@ -96,11 +100,9 @@ namespace OpenHardwareMonitor
                     }
 
                     //  获取CPU相关信息
-                    int CPUSize_Number = 0;
                     int CoreSize_Number = 0;
                     int TotalLoad_Number = 0;
                     int HDDSize_Nunber = 0;
-                    int HDDTOTALLoad_Number = 0;
                     if (computer.Hardware[a].HardwareType == HardwareType.CPU)
                     {
                         SRT_CPUTEMPERATURE.Append("CPU_START:\n");
@@ -144,7 +146,6 @@ namespace OpenHardwareMonitor
                     }
 
                     //  获取硬盘相关信息
-                    int n = 0;
                     if (computer.Hardware[a].HardwareType == HardwareType.HDD)
                     {
                         SRT_HDDTEMPERATURE.Append("HDD_START\n");
@@ -182,7 +183,6 @@ namespace OpenHardwareMonitor
 
 
                     // 获取显卡相关信息
-                    int g = 0;
                     int GPUTotalLoad_Number = 0;
                     if (computer.Hardware[a].HardwareType == HardwareType.GpuNvidia || computer.Hardware[a].HardwareType == HardwareType.GpuAti)
                     {
