@@ -54,7 +54,7 @@ namespace OpenHardwareMonitor
             for (int i = 0; i < 120; i++)
             {
                 computer.Accept(new UpdateVisitor());
-                StringBuilder STR = new StringBuilder();
+                StringBuilder STR_MAINBOARD = new StringBuilder();
                 StringBuilder SRT_CPUTEMPERATURE = new StringBuilder();
                 StringBuilder SRT_HDDTEMPERATURE = new StringBuilder();
                 StringBuilder SRT_VGATEMPERATURE = new StringBuilder();
@@ -72,30 +72,30 @@ namespace OpenHardwareMonitor
                     // 获取主板信息
                     if (computer.Hardware[a].HardwareType == HardwareType.Mainboard)
                     {
-                        STR.Append("Mainboard_Name\n");
-                        STR.Append(computer.Hardware[a].Name);
-                        STR.Append("\n");
+                        STR_MAINBOARD.Append("Mainboard_Name\n");
+                        STR_MAINBOARD.Append(computer.Hardware[a].Name);
+                        STR_MAINBOARD.Append("\n");
                         for (int s = 0; s < computer.Hardware[a].Sensors.Length; s++)
                         {
                             if (computer.Hardware[a].Sensors[s].SensorType == OpenHardwareMonitor.Hardware.SensorType.Temperature)
                             {
-                                STR.Append(computer.Hardware[a].Sensors[s].Name);
-                                STR.Append(":");
-                                STR.Append(computer.Hardware[a].Sensors[s].Value.ToString());
-                                STR.Append("℃\n");
+                                STR_MAINBOARD.Append(computer.Hardware[a].Sensors[s].Name);
+                                STR_MAINBOARD.Append(":");
+                                STR_MAINBOARD.Append(computer.Hardware[a].Sensors[s].Value.ToString());
+                                STR_MAINBOARD.Append("℃\n");
 
                             }
                             if (computer.Hardware[a].Sensors[s].SensorType == OpenHardwareMonitor.Hardware.SensorType.Fan)
                             {
 
-                                STR.Append("Fan:");
-                                STR.Append((computer.Hardware[a].Sensors[s].Value ?? 0).ToString("0"));
-                                STR.Append("%\n");
+                                STR_MAINBOARD.Append("Fan:");
+                                STR_MAINBOARD.Append((computer.Hardware[a].Sensors[s].Value ?? 0).ToString("0"));
+                                STR_MAINBOARD.Append("%\n");
 
                             }
 
                         }
-                        STR.Append("Mainboard_END\n\n");
+                        STR_MAINBOARD.Append("Mainboard_END\n\n");
 
                     }
 
@@ -243,7 +243,7 @@ namespace OpenHardwareMonitor
 
                 SRT_CPUTEMPERATURE.Append(SRT_HDDTEMPERATURE);
                 SRT_CPUTEMPERATURE.Append(SRT_VGATEMPERATURE);
-                SRT_CPUTEMPERATURE.Append(STR);
+                SRT_CPUTEMPERATURE.Append(STR_MAINBOARD);
                 SRT_CPUTEMPERATURE.Append(sRT_RAM);
                 if (wm.Init("Global\\Temperature_Memory", 5120) > 1)
                 {
@@ -258,7 +258,7 @@ namespace OpenHardwareMonitor
                         Console.Out.Write(TIME);
                         TIME = null;
                         wm.Close();
-                        STR = null;
+                        STR_MAINBOARD = null;
                         SRT_CPUTEMPERATURE = null;
                         SRT_HDDTEMPERATURE = null;
                         SRT_VGATEMPERATURE = null;
@@ -272,7 +272,7 @@ namespace OpenHardwareMonitor
                     Console.Out.Write("Program Memory open error, automatic exit:\t");
                     Console.Out.Write(TIME1);
                     TIME1 = null;
-                    STR = null;
+                    STR_MAINBOARD = null;
                     SRT_CPUTEMPERATURE = null;
                     SRT_HDDTEMPERATURE = null;
                     SRT_VGATEMPERATURE = null;
@@ -283,7 +283,7 @@ namespace OpenHardwareMonitor
                 string value = SRT_CPUTEMPERATURE.ToString();
                 Byte[] data = Encoding.Default.GetBytes(value);
                 wm.Write(data, 0, data.Length);
-                STR = null;
+                STR_MAINBOARD = null;
                 SRT_CPUTEMPERATURE = null;
                 SRT_HDDTEMPERATURE = null;
                 SRT_VGATEMPERATURE = null;
