@@ -64,8 +64,8 @@ namespace OpenHardwareMonitor
 
                 int CPUSize_Number = 0;
                 int HDDTOTALLoad_Number = 0;
-                int n = 0;
-                int g = 0;
+                int HDD_Number = 0;
+                int VGA_Number = 0;
                 for (int a = 0; a < computer.Hardware.Length; a++)
                 {
 
@@ -149,9 +149,9 @@ namespace OpenHardwareMonitor
                     if (computer.Hardware[a].HardwareType == HardwareType.HDD)
                     {
                         SRT_HDDTEMPERATURE.Append("HDD_START\n");
-                        n = n + 1;
+                        HDD_Number = HDD_Number + 1;
                         SRT_HDDTEMPERATURE.Append("HDD_NAME");
-                        SRT_HDDTEMPERATURE.Append(n);
+                        SRT_HDDTEMPERATURE.Append(HDD_Number);
                         SRT_HDDTEMPERATURE.Append(computer.Hardware[a].Name);
                         SRT_HDDTEMPERATURE.Append(".|\n");
                         for (int s = 0; s < computer.Hardware[a].Sensors.Length; s++)
@@ -175,7 +175,7 @@ namespace OpenHardwareMonitor
 
                         }
                         SRT_HDDTEMPERATURE.Append("HDD_SIZE");
-                        SRT_HDDTEMPERATURE.Append(n);
+                        SRT_HDDTEMPERATURE.Append(HDD_Number);
                         SRT_HDDTEMPERATURE.Append(".|\n");
 
                         SRT_HDDTEMPERATURE.Append("HDD_END\n\n");
@@ -187,9 +187,9 @@ namespace OpenHardwareMonitor
                     if (computer.Hardware[a].HardwareType == HardwareType.GpuNvidia || computer.Hardware[a].HardwareType == HardwareType.GpuAti)
                     {
                         SRT_VGATEMPERATURE.Append("VGA_START\n");
-                        g = g + 1;
+                        VGA_Number = VGA_Number + 1;
                         SRT_VGATEMPERATURE.Append("VGA_NAME");
-                        SRT_VGATEMPERATURE.Append(g);
+                        SRT_VGATEMPERATURE.Append(VGA_Number);
                         SRT_VGATEMPERATURE.Append(computer.Hardware[a].Name);
                         SRT_VGATEMPERATURE.Append(".|\n");
                         for (int s = 0; s < computer.Hardware[a].Sensors.Length; s++)
@@ -218,7 +218,7 @@ namespace OpenHardwareMonitor
                             }
                         }
                         SRT_VGATEMPERATURE.Append("VGA_SIZE");
-                        SRT_VGATEMPERATURE.Append(g);
+                        SRT_VGATEMPERATURE.Append(VGA_Number);
                         SRT_VGATEMPERATURE.Append(".|\n");
                         SRT_VGATEMPERATURE.Append("VGA_END\n\n");
                     }
